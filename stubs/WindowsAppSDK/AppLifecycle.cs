@@ -7,7 +7,7 @@ namespace Microsoft.Windows.AppLifecycle;
 public enum ExtendedActivationKind
 {
     Launch,
-    PushNotification
+    Push
 }
 
 public sealed record AppActivationArguments(ExtendedActivationKind Kind, object? Data);
@@ -25,6 +25,6 @@ public sealed class AppInstance
             : null;
         return waitingPush == null
             ? new AppActivationArguments(ExtendedActivationKind.Launch, null)
-            : new AppActivationArguments(ExtendedActivationKind.PushNotification, new PushNotificationReceivedEventArgs(waitingPush));
+            : new AppActivationArguments(ExtendedActivationKind.Push, new PushNotificationReceivedEventArgs(waitingPush));
     }
 }

@@ -35,7 +35,7 @@ internal static class Program
         try
         {
             var activation = AppInstance.GetCurrent().GetActivatedEventArgs();
-            if (activation.Kind == ExtendedActivationKind.PushNotification && activation.Data is PushNotificationReceivedEventArgs pushArgs)
+            if (activation.Kind == ExtendedActivationKind.Push && activation.Data is PushNotificationReceivedEventArgs pushArgs)
             {
                 Persist(pushArgs);
                 return 0;
