@@ -8,7 +8,7 @@ namespace Microsoft.Windows.ApplicationModel.DynamicDependency.BootstrapCS
         internal static void AccessWindowsAppSDK()
         {
             // Bootstrap Function return Code
-            int hr = (int)0;
+            int hr = 0;
 
             // Initialize the Bootstrapper
             if (!Bootstrap.TryInitialize(
