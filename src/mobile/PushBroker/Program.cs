@@ -8,7 +8,7 @@ namespace Evrobex.PushBroker;
 
 internal static class Program
 {
-    private static readonly Guid RemoteIdentifier = new("00000000-0000-0000-0000-000000000000");
+    private static readonly Guid RemoteIdentifier = Guid.Empty;
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
 
     [STAThread]
